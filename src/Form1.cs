@@ -440,6 +440,7 @@ namespace GalleTor
         }
         private void stateButtons(int st)
         {
+            buttonSaveUser.Enabled=(st==4);
         }
         private void buttonGrid_Click(object sender, EventArgs e)
         {
