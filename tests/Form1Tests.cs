@@ -125,6 +125,7 @@ namespace GalleTor.Tests
         [Test]
         public void RightClickTurnsTileKeepingDigits()
         {
+            // 8x6: here a MouseUp that took the right click for a drag would swap records.
             byte[] load=Records(48);
             load[1]=0x53;
             byte[] cur=Puzzle(load,8,6,2);
