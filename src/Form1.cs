@@ -138,7 +138,9 @@ namespace GalleTor
                         Marshal.Copy(iRgb, 0, ptr, bytes);
                         bmpB.UnlockBits(bmpData);
                     Bitmap bmpBg=new Bitmap(bmpB,sx,sy);
+                    Image bmpOld=pictureBox1.BackgroundImage;
                     pictureBox1.BackgroundImage=bmpBg;
+                    if (bmpOld!=null) bmpOld.Dispose();
                     bmpB.Dispose();
                 }
         }
@@ -488,9 +490,11 @@ namespace GalleTor
 					if (ipt==len)
                         {
                         MessageBox.Show("It is not PhotoMosaic file!");
+                        bmpFile.Dispose();
                         return;
                         }
 					// we have some PhotoMosaic
+                    timer1.Enabled=false;
                     pLoad=propItems[ipt].Value;
 					len=pLoad.Length;
 					imL=new Bitmap(bmpFile);
@@ -513,6 +517,7 @@ namespace GalleTor
 							break;
 						default:
 							MessageBox.Show("Bad file format!");
+							bmpFile.Dispose();
 							return;
 						}
 					// pCur starts as the identity order with the turn bits cleared, so the
@@ -586,8 +591,10 @@ namespace GalleTor
                     imRgb=new byte[bytes];
                     imoRgb=new byte[bytes];
  					bitmapToArray(imL,sx,sy,imRgb);
+                    int gridShown=grid;
                     grid=0;
 					makePuzzle(false);
+                    grid=gridShown;
                     Rectangle rect = new Rectangle(0, 0, sx, sy);
                     Bitmap bmpB= new Bitmap(imL);
 					BitmapData bmpData = bmpB.LockBits(rect, ImageLockMode.WriteOnly, bmpB.PixelFormat);
@@ -649,6 +656,8 @@ namespace GalleTor
                 gr.DrawLine(myPen, 0,0,0,y);
                 Font myFont = new Font("courier", 15, FontStyle.Bold);
                 gr.DrawString(Convert.ToString(n3),myFont,Brushes.Red,2,2);
+                myPen.Dispose();
+                myFont.Dispose();
                 Application.DoEvents();
                 pictureBox2.Invalidate();
                 }
@@ -661,6 +670,7 @@ namespace GalleTor
                 gr.Clear(SystemColors.ButtonHighlight);
                 Font myFont = new Font("courier", 16, FontStyle.Bold);
                 gr.DrawString(Convert.ToString(n3),myFont,Brushes.Red,0,0);
+                myFont.Dispose();
                 Application.DoEvents();
                 pictureBox2.Invalidate();
                 }
