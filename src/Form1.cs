@@ -229,7 +229,7 @@ namespace GalleTor
                             // 5*16=80. n3 depends only on pLoad, not on where the tiles sit on
                             // screen.
                             if (n10<12)
-                                n3=n3+(int)((n20&240)/16)*(int)Math.Pow(2,2*n10);
+                                n3=n3+((n20&240)/16)*(int)Math.Pow(2,2*n10);
                             }
                         // d and p are the column and row of the source tile. A record whose index
                         // lies outside the grid leaves its cell black.
@@ -481,7 +481,7 @@ namespace GalleTor
 				if (len>0)
 					{
 					int ipt=0;
-					while ((ipt<len))
+					while (ipt<len)
 						{
 						if (propItems[ipt].Id==0x1234) // "super-property"
 							break;
@@ -649,7 +649,7 @@ namespace GalleTor
             if (toolTip1.Active)
                 {
                 gr.Clear(SystemColors.ButtonHighlight);
-                Pen myPen = new Pen(SystemColors.ControlDark, (float)2.5);
+                Pen myPen = new Pen(SystemColors.ControlDark, 2.5f);
                 int x=pictureBox2.Width;
                 int y=pictureBox2.Height;
                 gr.DrawLine(myPen, 1,1,x,1);
