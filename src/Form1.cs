@@ -56,7 +56,7 @@ namespace GalleTor
         private int sx,sy;
         private int grid;
         private int rx;
-        private int n1,n2,n3;
+        private int n1,n2,password;
         private int state;
         private bool fileExist;
         private bool rotated;
@@ -197,7 +197,7 @@ namespace GalleTor
         }
         /// <summary>
         /// Builds imoRgb from imRgb by placing, at each grid cell, the tile named in pCur with its
-        /// rotation. It also rebuilds the code n3 from pLoad on every call. The processed flag
+        /// rotation. It also rebuilds the password from pLoad on every call. The processed flag
         /// makes a nested call return without doing anything.
         /// </summary>
         private void makePuzzle(bool show)
@@ -208,7 +208,7 @@ namespace GalleTor
             int n10,n20;
             int d,src,targ;
             int bal;
-            i=0;n3=0;
+            i=0;password=0;
             if (!processed)
                 {
                 processed=true;
@@ -226,10 +226,10 @@ namespace GalleTor
                             n20=pLoad[i+1];
                             // Only tiles whose index is below 12 add digits. Each adds its high
                             // nibble times 4^index; for example, index 2 with nibble 5 adds
-                            // 5*16=80. n3 depends only on pLoad, not on where the tiles sit on
-                            // screen.
+                            // 5*16=80. The password depends only on pLoad, not on where the tiles
+                            // sit on screen.
                             if (n10<12)
-                                n3=n3+((n20&240)/16)*(int)Math.Pow(2,2*n10);
+                                password=password+((n20&240)/16)*(int)Math.Pow(2,2*n10);
                             }
                         // d and p are the column and row of the source tile. A record whose index
                         // lies outside the grid leaves its cell black.
@@ -544,7 +544,7 @@ namespace GalleTor
         }
         /// <summary>
         /// Highlights tiles one at a time, one per tick, by briefly setting the flag to 4 and then
-        /// restoring it. After the last tile, it draws the code n3 in the banner and enables
+        /// restoring it. After the last tile, it draws the password in the banner and enables
         /// copying.
         /// </summary>
         private void timer1_Tick(object sender, EventArgs e)
@@ -563,7 +563,7 @@ namespace GalleTor
                     makePuzzle(true);
                     gr.Clear(SystemColors.ButtonHighlight);
                     Font myFont = new Font("courier", 16, FontStyle.Bold);
-                    gr.DrawString(Convert.ToString(n3),myFont,Brushes.Red,0,0);
+                    gr.DrawString(Convert.ToString(password),myFont,Brushes.Red,0,0);
                     Application.DoEvents();
                     pictureBox2.Invalidate();
                     timer1.Enabled=false;
@@ -637,7 +637,7 @@ namespace GalleTor
 
         private void pictureBox2_Click(object sender, EventArgs e)
         {
-            if (toolTip1.Active) Clipboard.SetText(Convert.ToString(n3));
+            if (toolTip1.Active) Clipboard.SetText(Convert.ToString(password));
         }
 
         /// <summary>
@@ -655,7 +655,7 @@ namespace GalleTor
                 gr.DrawLine(myPen, 1,1,x,1);
                 gr.DrawLine(myPen, 0,0,0,y);
                 Font myFont = new Font("courier", 15, FontStyle.Bold);
-                gr.DrawString(Convert.ToString(n3),myFont,Brushes.Red,2,2);
+                gr.DrawString(Convert.ToString(password),myFont,Brushes.Red,2,2);
                 myPen.Dispose();
                 myFont.Dispose();
                 Application.DoEvents();
@@ -669,7 +669,7 @@ namespace GalleTor
                 {
                 gr.Clear(SystemColors.ButtonHighlight);
                 Font myFont = new Font("courier", 16, FontStyle.Bold);
-                gr.DrawString(Convert.ToString(n3),myFont,Brushes.Red,0,0);
+                gr.DrawString(Convert.ToString(password),myFont,Brushes.Red,0,0);
                 myFont.Dispose();
                 Application.DoEvents();
                 pictureBox2.Invalidate();

@@ -206,7 +206,7 @@ namespace GalleTor.Tests
             byte[] load=Records(48);
             load[3]=0x20; load[25]=0x70; load[95]=0x10;
             Puzzle(load,8,6,2);
-            Assert.AreEqual(8, (int)Field("n3"));
+            Assert.AreEqual(8, (int)Field("password"));
         }
 
         [Test]
